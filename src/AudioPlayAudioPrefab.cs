@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Spawns one copy of the prefab under this object each time it is enabled.
+/// </summary>
+public class AudioPlayAudioPrefab : MonoBehaviour
+{
+	
+	bool soundEnabled;
+	public AudioEvent A_AudioPrefab;
+	AudioEvent A_Sound;
+	// Use this for initialization
+	void Start ()
+	{
+	}
+	
+	void OnEnable()
+	{
+		soundEnabled = true;
+	}
+	
+	void OnDisable()
+	{
+		// Destroys only the AudioEvent component; its game object and child sources are left in
+		// place.
+		Destroy(A_Sound);
+	}
+	
+	// Update is called once per frame
+	void Update ()
+	{
+		if(A_AudioPrefab && soundEnabled)
+		{
+			A_Sound = Instantiate(A_AudioPrefab) as AudioEvent;
+			A_Sound.transform.parent = transform;
+			
+			soundEnabled = false;
+		}
+	}
+}
