@@ -1,5 +1,5 @@
 using UnityEngine;
-using PuppetMaster;
+using static PuppetMaster;
 
 public partial class SkillManager : MonoBehaviour
 {
