@@ -299,7 +299,7 @@ public static class Levels
 
 		Challenge intro = AddChallenge(go, "Bullseye (Intro)", "Challenge_Intro", 0);
 		intro.unlocked = true;
-		Challenge moving = AddChallenge(go, "Moving Targets", "Challenge_Moving", 1);
+		Challenge moving = AddChallenge(go, "Moving Targets", "Challenge_Moving", 0);
 		moving.challengeDependencies = new[] { intro };
 		AddChallenge(go, "Night Shift", "Challenge_Night", 0).autoUnlock = true;
 		Challenge premium = AddChallenge(go, "Supporter Special", "Challenge_Premium", 0);

@@ -563,6 +563,38 @@ public class ChallengeManager : MonoBehaviour {
 		}
 	}
 
+	void OnGUI () {
+		if(guiSkin) {
+			GUI.skin = guiSkin;
+		}
+		// The screens are centred; the top area holds the title band and the 348 px content, the
+		// bottom strip the buttons.
+		uiRect = new Rect(Screen.width * 0.5f - uiWidth * 0.5f, Screen.height * 0.5f - uiHeight * 0.5f, uiWidth, uiHeight);
+		bottomRect = new Rect(0, uiHeight - uiBottomBtnHeight - uiBottomBtnMargin * 2, uiWidth, uiBottomBtnHeight + uiBottomBtnMargin * 2);
+		topRect = new Rect(0, 0, uiWidth, bottomRect.y);
+		GUI.BeginGroup(uiRect);
+		if(showSettingsMenu) {
+			OnGUI_DrawSettingsMenu();
+		} else {
+			if(OnGUI_DrawTop != null) {
+				GUI.BeginGroup(topRect);
+				OnGUI_DrawTop();
+				GUI.EndGroup();
+			}
+			if(OnGUI_DrawBottom != null) {
+				GUI.BeginGroup(bottomRect);
+				OnGUI_DrawBottom();
+				GUI.EndGroup();
+			}
+		}
+		GUI.EndGroup();
+		
+		if(texCursor) {
+			Rect cursorRect = new Rect(Input.mousePosition.x, Screen.height - Input.mousePosition.y, texCursor.width, texCursor.height);
+			GUI.Window(0, cursorRect, OnGUI_DrawCursorWindow, "");
+		}
+	}
+
 	void LateUpdate(){
 		// Keeps audio paused every frame while the menu is open.
 		if(showSettingsMenu) {

@@ -124,6 +124,8 @@ public class UserManager : MonoBehaviour
 		userRank = UserRankType.Anonymous;
 		userInitialized = false;
 		userOnline = false;
+		challenges = new Dictionary<string, ChallengeData>();
+		mouseSensitivity = new Vector2(50, 50);
 
 		GUIConsole.instance.addEntry("Reporting to : " + sBaseUrl);
 	}

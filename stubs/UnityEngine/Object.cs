@@ -169,11 +169,11 @@ namespace UnityEngine
 
 		internal IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive)
 		{
-			if (!includeInactive && !activeSelf)
-				yield break;
-			foreach (Component c in components.ToArray())
-				if (!c.destroyed && type.IsInstanceOfType(c))
-					yield return c;
+			// Each object's own flag counts: an active child of an inactive parent is found.
+			if (includeInactive || activeSelf)
+				foreach (Component c in components.ToArray())
+					if (!c.destroyed && type.IsInstanceOfType(c))
+						yield return c;
 			foreach (Transform child in transform.children.ToArray())
 				foreach (Component c in child.gameObject.ComponentsInChildren(type, includeInactive))
 					yield return c;
