@@ -214,6 +214,7 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip oneShot)
 		{
+			Host.OneShots.Add(oneShot);
 			if (oneShot != null)
 				remaining = Math.Max(remaining, oneShot.length / Math.Max(pitch, 0.01f));
 			playing = true;

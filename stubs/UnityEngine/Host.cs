@@ -13,6 +13,9 @@ namespace UnityEngine
 		/// <summary>Exceptions thrown by the scripts' messages and coroutines.</summary>
 		public static readonly List<Exception> Errors = new List<Exception>();
 
+		/// <summary>The clips AudioSource.PlayOneShot was asked to play since the last Reset.</summary>
+		public static readonly List<AudioClip> OneShots = new List<AudioClip>();
+
 		public static void RegisterLevel(string name, Action build)
 		{
 			Engine.levels[name] = build;
@@ -104,6 +107,7 @@ namespace UnityEngine
 			AudioListener.pause = false;
 			Log.Clear();
 			Errors.Clear();
+			OneShots.Clear();
 		}
 	}
 }
