@@ -218,7 +218,6 @@ public static class Levels
 			LevelConfig_Elevator elevator = Make("Elevator" + id, null, id * 3 - 6, 0, 12).AddComponent<LevelConfig_Elevator>();
 			elevator.ElevatorID = id;
 			elevator.floorStopPrefab = Sound("FloorStop", null);
-			elevator.AddAnimations(new[] { Clip("up0", 1), Clip("up1", 1), Clip("up2", 1) }, new[] { Clip("down0", 1), Clip("down1", 1), Clip("down2", 1) });
 		}
 	}
 

@@ -12,7 +12,13 @@ namespace UnityEngine
 	{
 		internal bool destroyed;
 
-		public string name = "";
+		string objectName = "";
+
+		public virtual string name
+		{
+			get { return objectName; }
+			set { objectName = value; }
+		}
 
 		/// <summary>A destroyed object compares equal to null, as in Unity.</summary>
 		static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
@@ -206,7 +212,20 @@ namespace UnityEngine
 		public GameObject gameObject
 		{
 			get { return owner; }
-			internal set { owner = value; name = value.name; }
+			internal set { owner = value; }
+		}
+
+		/// <summary>A component's name is its GameObject's.</summary>
+		public override string name
+		{
+			get { return owner != null ? owner.name : base.name; }
+			set
+			{
+				if (owner != null)
+					owner.name = value;
+				else
+					base.name = value;
+			}
 		}
 
 		public Transform transform { get { return owner.transform; } }

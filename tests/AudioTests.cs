@@ -1,0 +1,117 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>AudioEvent and its sources, and the number reader.</summary>
+public class AudioTests : EngineTest
+{
+	static AudioClip[] Clips(string name, int count, float length)
+	{
+		return Enumerable.Range(0, count).Select(i => new AudioClip { name = name + i, length = length }).ToArray();
+	}
+
+	/// <summary>An AudioEvent with a listener at the origin.</summary>
+	static AudioEvent MakeEvent(int clips, float length = 0.5f)
+	{
+		AudioEvent audioEvent = null;
+		Host.Build(() => {
+			new GameObject("Listener").AddComponent<AudioListener>();
+			audioEvent = new GameObject("Event").AddComponent<AudioEvent>();
+			audioEvent.directSoundClips = Clips("clip", clips, length);
+		});
+		return audioEvent;
+	}
+
+	static AudioSourceEx[] Sources(AudioEvent audioEvent)
+	{
+		return audioEvent.GetComponentsInChildren<AudioSourceEx>();
+	}
+
+	[Fact]
+	public void TheVoiceLimitCutsTheOldestSourceAndTheEventEndsWithItsClip()
+	{
+		AudioEvent audioEvent = MakeEvent(1);
+		audioEvent.Play();
+		Host.Frame(0.02f);
+		audioEvent.Play();
+		Host.Run(0.3f);
+		Assert.Single(Sources(audioEvent));
+		Assert.True(audioEvent.IsPlaying());
+		Host.Run(0.5f);
+		Assert.False(audioEvent.IsPlaying());
+		Assert.Empty(Sources(audioEvent));
+	}
+
+	[Fact]
+	public void RandomClipsDoNotRepeatUntilAllHavePlayed()
+	{
+		AudioEvent audioEvent = MakeEvent(3);
+		audioEvent.randomAudioClip = true;
+		audioEvent.maxNumberOfVoices = 3;
+		for (int i = 0; i < 3; i++)
+			audioEvent.Play();
+		Assert.Equal(3, Sources(audioEvent).Select(s => s.clip.name).Distinct().Count());
+	}
+
+	[Fact]
+	public void SequentialPlayWaitsForEachClipInTurn()
+	{
+		AudioEvent audioEvent = MakeEvent(2);
+		audioEvent.playSequential = true;
+		audioEvent.Play();
+		Assert.Equal("clip0", Sources(audioEvent).Single().clip.name);
+		Host.Run(0.6f);
+		Assert.Equal("clip1", Sources(audioEvent).Last().clip.name);
+	}
+
+	[Fact]
+	public void VolumeCurvesScaleTheSourceByDistance()
+	{
+		AudioEvent audioEvent = MakeEvent(1);
+		audioEvent.useVolumeCurves = true;
+		audioEvent.falloffCurveDirect = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
+		// Start puts the event at its parent's origin.
+		GameObject speaker = new GameObject("Speaker");
+		speaker.transform.position = new Vector3(0, 0, 25);
+		audioEvent.transform.parent = speaker.transform;
+		audioEvent.maxDistance = 100;
+		audioEvent.loop = true;
+		audioEvent.Play();
+		Host.Run(0.1f);
+		Assert.Equal(0.75f, Sources(audioEvent).Single().GetComponent<AudioSource>().volume, 3);
+	}
+
+	[Fact]
+	public void SoundsPauseWithTheSettingsAndResumeAfter()
+	{
+		StartBackend(0);
+		LoadMainGame();
+		AudioSource ambience = GameObject.Find("Ambience").GetComponent<AudioEvent>().GetComponentsInChildren<AudioSource>()[0];
+		Assert.True(ambience.isPlaying);
+		Press("tab");
+		Host.Frame(0.02f);
+		Assert.False(ambience.isPlaying);
+		Click("Back");
+		Host.Frame(0.02f);
+		Assert.True(ambience.isPlaying);
+	}
+
+	[Theory]
+	[InlineData(7, "7")]
+	[InlineData(47, "22 7")]
+	[InlineData(213, "2 28 30 31 13")]
+	[InlineData(1005, "1 29 31 31 30 31 5")]
+	[InlineData(13200, "13 31 29 2 28 31 31 31")]
+	public void NumbersAreReadAsTheirWordClips(int number, string clips)
+	{
+		Host.Build(() => {
+			GameObject go = new GameObject("Reader");
+			go.AddComponent<AudioSource>();
+			AudioNumberReader reader = go.AddComponent<AudioNumberReader>();
+			reader.numbers = Clips("", 32, 0.1f);
+			reader.tempNumber = number;
+		});
+		Host.Run(1.5f);
+		Assert.Equal(clips, string.Join(" ", Host.OneShots.Select(c => c.name)));
+	}
+}
