@@ -166,10 +166,12 @@ public class GameFlowTests : EngineTest
 	{
 		StartBackend(0);
 		StartChallenge("Challenge_Intro");
+		Animation look = Find<PuppetMaster>().animation;
+		float before = look["right_look"].normalizedTime - look["left_look"].normalizedTime;
 		Host.SetAxis("Mouse X", 2);
 		Host.Frame(0.02f);
 		Host.SetAxis("Mouse X", 0);
-		Assert.True(Find<PuppetMaster>().animation["right_look"].normalizedTime > 0);
+		Assert.True(look["right_look"].normalizedTime - look["left_look"].normalizedTime - before > 0.05f);
 	}
 
 	[Fact]

@@ -187,6 +187,8 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
+			if (destroyed)
+				throw new InvalidOperationException("The GameObject '" + name + "' has been destroyed but you are still trying to access it.");
 			foreach (Component c in components.ToArray())
 				if (c is MonoBehaviour && !c.destroyed)
 					Engine.Call(c, methodName, value);
