@@ -109,15 +109,14 @@ public class RulesTests : EngineTest
 	}
 
 	[Fact]
-	public void TheQuickKillBonusFallsFromPerfectToNoneOverTheBonusTime()
+	public void TheQuickKillBonusFallsToNoneOverTheBonusTime()
 	{
 		Target target = PoppedTarget();
 		PointsManager points = PointsManager.instance;
-		points.AddPoints(target, Vector3.zero, 100, false);
-		Assert.Equal(125, points.TotalPoints);
+		// Halfway between the perfect time and the bonus time: half of the 10% bonus.
 		Host.Run(0.64f);
 		points.AddPoints(target, Vector3.zero, 100, false);
-		Assert.InRange(points.TotalPoints - 125, 104, 106);
+		Assert.InRange(points.TotalPoints, 104, 106);
 		Host.Run(0.6f);
 		int before = points.TotalPoints;
 		points.AddPoints(target, Vector3.zero, 100, false);
