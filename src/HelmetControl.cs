@@ -7,23 +7,12 @@ public class HelmetControl : MonoBehaviour
 {
     private bool started;
 
-    private static HelmetControl s_Instance;
-
+    // SMGControl already looks the helmet up.
     public static HelmetControl instance
     {
         get
         {
-            if (s_Instance == null)
-            {
-                s_Instance = FindObjectOfType(typeof(HelmetControl)) as HelmetControl;
-
-                if (s_Instance == null)
-                {
-                    Debug.Log("Could not locate an HelmetControl object. You have to have exactly one HelmetControl in the scene.");
-                }
-            }
-
-            return s_Instance;
+            return SMGControl.instance;
         }
     }
 
