@@ -139,7 +139,7 @@ public partial class SkillManager : MonoBehaviour
     {
         if (UserManager.instance)
         {
-            ApplyXP(UserManager.instance.XP);
+            AddXP(UserManager.instance.XP);
 
             GUIConsole.instance.addEntry("SkillManager initialized: XP=" + XP + " Level=" + Level);
         }

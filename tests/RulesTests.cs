@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -49,6 +50,19 @@ public class RulesTests : EngineTest
 		Assert.Equal(45, smg.bulletsPerClip);
 		Assert.True(skills.GetReloadSpeed() > 0.9f);
 		Assert.True(skills.CanToggleRedDot() && !skills.CanToggleScope());
+	}
+
+	[Fact]
+	public void ASavedLevelFromWhoReachesTheWeapon()
+	{
+		File.WriteAllText(dataFile, "5\t4600\tBullseye (Intro)|10\n");
+		StartBackend(5);
+		LoadMainGame();
+		SMG smg = Find<SMG>();
+		Assert.Equal(9, SkillManager.instance.Level);
+		Assert.Equal(45, smg.bulletsPerClip);
+		Assert.Same(SkillManager.instance.GetAccuracy(), Get(smg, "curAccuracy"));
+		Assert.Same(SkillManager.instance.GetPuppetSkills(), Get(Find<PuppetMaster>(), "curPuppetSkill"));
 	}
 
 	[Fact]
