@@ -294,6 +294,11 @@ public static class Levels
 		manager.texCursor = Tex("cursor", 16, 16);
 		manager.audioSaraLevelPrefabs = new AudioEvent[17];
 		FillSounds(manager);
+		// The voice lines the results screen waits on play once instantiated.
+		foreach (AudioEvent voice in manager.audioSaraPerformancePrefabs)
+			voice.playOnAwake = true;
+		foreach (AudioEvent voice in manager.audioSaraLevelPrefabs)
+			voice.playOnAwake = true;
 		manager.userManagerPrefab = UserManagerOn(Host.Prefab("UserManager"));
 
 		Challenge intro = AddChallenge(go, "Bullseye (Intro)", "Challenge_Intro", 0);

@@ -756,7 +756,7 @@ public class ChallengeManager : MonoBehaviour {
 		// A timeScale of 0 is what Paused checks, so opening the menu also freezes the game and
 		// the state machine.
 		Time.timeScale = (show)? 0:1;
-		AudioListener.pause = true;
+		AudioListener.pause = show;
 		if(show) {
 			UserManager.instance.MuteAudio();
 		} else {

@@ -85,15 +85,19 @@ public class AudioTests : EngineTest
 	public void SoundsPauseWithTheSettingsAndResumeAfter()
 	{
 		StartBackend(0);
-		LoadMainGame();
+		StartChallenge("Challenge_Intro");
 		AudioSource ambience = GameObject.Find("Ambience").GetComponent<AudioEvent>().GetComponentsInChildren<AudioSource>()[0];
 		Assert.True(ambience.isPlaying);
 		Press("tab");
 		Host.Frame(0.02f);
 		Assert.False(ambience.isPlaying);
+		Assert.True(AudioListener.pause);
 		Click("Back");
 		Host.Frame(0.02f);
 		Assert.True(ambience.isPlaying);
+		Assert.False(AudioListener.pause);
+		// The results' buttons still come after the voice lines.
+		Assert.True(RunUntil(() => Host.Drawn.Any(d => d.kind == "Button" && (d.text == "Unlock New Challenge" || d.text == "Save & Continue")), 80));
 	}
 
 	[Theory]

@@ -220,9 +220,10 @@ namespace UnityEngine
 			playing = true;
 		}
 
+		/// <summary>While the listener is paused the clip time stands still, as in Unity 3.</summary>
 		internal void Step(float dt)
 		{
-			if (!playing)
+			if (!playing || AudioListener.pause)
 				return;
 			remaining -= dt;
 			if (remaining > 0)
