@@ -37,6 +37,9 @@ public class AudioNumberReader : MonoBehaviour
 	
 	public void Read(int number)
 	{
+		// A read that empties the and or hundred slot must not leave it empty for the next one.
+		andIndex = 30;
+		hundredIndex = 28;
 		if(number < 20)
 		{
 				// Only 0 to 19 have their own clip; negative numbers throw.
@@ -81,7 +84,7 @@ public class AudioNumberReader : MonoBehaviour
 				tensIndex = 27;
 			}
 				
-				StartCoroutine(PlayClip(new AudioClip[] {numbers[tensIndex], numbers[ones]}));
+				StartCoroutine(PlayClip(new AudioClip[] {numbers[tensIndex], numbers[(ones == 0)? 31 : ones]}));
 		}
 		else if(number < 1000)
 		{
@@ -289,7 +292,7 @@ public class AudioNumberReader : MonoBehaviour
 			//so only add thousands clip, and do a separate array for tenthousands going forward...
 			if (tenthousands < 20)
 			{
-				tenthousandsIndex = tenthousands + thousands;
+				tenthousandsIndex = number / 1000;
 				thousands = 31;
 			}
 			else if(tenthousands == 20)

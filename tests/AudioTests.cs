@@ -100,22 +100,30 @@ public class AudioTests : EngineTest
 		Assert.True(RunUntil(() => Host.Drawn.Any(d => d.kind == "Button" && (d.text == "Unlock New Challenge" || d.text == "Save & Continue")), 80));
 	}
 
+	/// <summary>Reads the numbers one after the other on the same reader.</summary>
 	[Theory]
-	[InlineData(7, "7")]
-	[InlineData(47, "22 7")]
-	[InlineData(213, "2 28 30 31 13")]
-	[InlineData(1005, "1 29 31 31 30 31 5")]
-	[InlineData(13200, "13 31 29 2 28 31 31 31")]
-	public void NumbersAreReadAsTheirWordClips(int number, string clips)
+	[InlineData("7", "7")]
+	[InlineData("47 40", "22 7 22 31")]
+	[InlineData("1005 300 213", "1 29 31 31 30 31 5 3 28 31 31 31 2 28 30 31 13")]
+	[InlineData("13200 10500", "13 31 29 2 28 31 31 31 10 31 29 5 28 31 31 31")]
+	[InlineData("45000", "22 5 29 31 31 31 31 31")]
+	public void NumbersAreReadAsTheirWordClips(string numbers, string clips)
 	{
+		int[] read = numbers.Split(' ').Select(int.Parse).ToArray();
+		AudioNumberReader reader = null;
 		Host.Build(() => {
 			GameObject go = new GameObject("Reader");
 			go.AddComponent<AudioSource>();
-			AudioNumberReader reader = go.AddComponent<AudioNumberReader>();
+			reader = go.AddComponent<AudioNumberReader>();
 			reader.numbers = Clips("", 32, 0.1f);
-			reader.tempNumber = number;
+			reader.tempNumber = read[0];
 		});
-		Host.Run(1.5f);
+		Host.Run(1);
+		foreach (int number in read.Skip(1))
+		{
+			reader.Read(number);
+			Host.Run(1);
+		}
 		Assert.Equal(clips, string.Join(" ", Host.OneShots.Select(c => c.name)));
 	}
 }
