@@ -209,6 +209,8 @@ public static class Levels
 		AudioEvent ambience = Sound("Ambience", audioObjects, 10);
 		ambience.loop = true;
 		ambience.playOnAwake = true;
+		ambience.fadeInTime = 2;
+		ambience.fadeOutTime = 2;
 		AudioPlayDelay birds = Make("Birds", audioObjects).AddComponent<AudioPlayDelay>();
 		birds.A_AudioPrefab = Sound("Bird", null);
 		birds.loop = true;
@@ -235,6 +237,9 @@ public static class Levels
 
 		PuppetMaster puppet = player.AddComponent<PuppetMaster>();
 		FillSounds(puppet);
+		puppet.A_BreathPrefab.loop = true;
+		puppet.A_BreathPrefab.playOnAwake = true;
+		puppet.A_BreathPrefab.usePublicVolume = true;
 		GameObject arm = Make("Shoulder", player, 0.2f, -0.2f, 0);
 		GameObject elbow = Make("Elbow", arm, 0, 0, 0.3f);
 		puppet.from = arm.transform;
@@ -348,7 +353,9 @@ public static class Levels
 		AO_SpawnTarget spawn = Make("SpawnTarget", group, 4, -1, 10).AddComponent<AO_SpawnTarget>();
 		spawn.animationSequence = new[] { Clip("rise", 0.5f), Clip("stand", 1.5f), Clip("sink", 0.5f) };
 		spawn.spawnTargetPrefab = MakeTarget(null);
-		Make("Voice", group).AddComponent<AO_PlayAudioEvent>().audioEventPrefab = Sound("Voice", null, 1);
+		AudioEvent voice = Sound("Voice", null, 1);
+		voice.playOnAwake = true;
+		Make("Voice", group).AddComponent<AO_PlayAudioEvent>().audioEventPrefab = voice;
 		GameObject random = Make("Random", stage);
 		random.AddComponent<AO_RandomSequence>().numRandomChildren = 1;
 		MoveTarget("RandomTarget1", random, 0);

@@ -31,4 +31,17 @@ public class ActivatableTests : EngineTest
 		Assert.Equal(ActivatableObject.State.Deactivated, sequence.CurrentState);
 		Assert.Empty(Host.Errors);
 	}
+
+	[Fact]
+	public void PlayAudioEventWaitsWhileItsCuePlays()
+	{
+		StartBackend(0);
+		ChallengeManager manager = StartChallenge("Challenge_Intro");
+		AO_PlayAudioEvent voice = manager.CurrentChallenge.GetComponentsInChildren<AO_PlayAudioEvent>(true)[0];
+		Assert.True(RunUntil(() => voice.CurrentState == ActivatableObject.State.Activated, 20));
+		// The example's cue lasts a second.
+		Host.Run(0.8f);
+		Assert.Equal(ActivatableObject.State.Activated, voice.CurrentState);
+		Assert.True(RunUntil(() => voice.CurrentState == ActivatableObject.State.Deactivated, 0.5f));
+	}
 }

@@ -162,6 +162,28 @@ public class GameFlowTests : EngineTest
 	}
 
 	[Fact]
+	public void AShotKicksTheWristATurnSwaysItAndBothSettleBack()
+	{
+		StartBackend(0);
+		StartChallenge("Challenge_Intro");
+		PuppetMaster puppet = Find<PuppetMaster>();
+		Assert.True(RunUntil(() => HelmetControl.instance.Ready(), 5));
+		Press("mouse0");
+		Assert.True(((Vector3)Get(puppet, "pNow")).magnitude > 0.001f);
+		Assert.True(((Vector3)Get(puppet, "rNow")).magnitude > 0.1f);
+		// The look animation would turn the probe with the view; no pose is computed here, so the test turns it.
+		puppet.probe.rotation = Quaternion.AngleAxis(10, Vector3.up);
+		Host.Frame(0.02f);
+		float sway = ((Quaternion)Get(puppet, "sway")).y;
+		Assert.True(sway > 0.05f);
+
+		Host.Run(3);
+		Assert.True(((Vector3)Get(puppet, "pNow")).magnitude < 0.0005f);
+		Assert.True(((Vector3)Get(puppet, "rNow")).magnitude < 0.05f);
+		Assert.InRange(((Quaternion)Get(puppet, "sway")).y, 0, sway / 10);
+	}
+
+	[Fact]
 	public void TheMouseTurnsTheLookWithoutOpeningTheSettings()
 	{
 		StartBackend(0);

@@ -109,10 +109,10 @@ namespace UnityEngine
 			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
 		}
 
+		/// <summary>The conjugate, as Unity's: a zero quaternion (a field's default) stays zero.</summary>
 		public static Quaternion Inverse(Quaternion q)
 		{
-			float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-			return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+			return new Quaternion(-q.x, -q.y, -q.z, q.w);
 		}
 
 		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
