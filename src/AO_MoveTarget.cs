@@ -73,6 +73,7 @@ public class AO_MoveTarget : ActivatableObject
 	
 	void TargetShot()
 	{
+		CancelInvoke("PlayNext");
 		if(animation.isPlaying)
 		{
 			animation.Stop ();

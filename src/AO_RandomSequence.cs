@@ -11,7 +11,9 @@ public class AO_RandomSequence : AO_Sequence {
 	{
 		base.Activated ();
 		
-		randomList = childList;
+		// A copy, so removing picks leaves childList whole for the next activation.
+		randomList = new List<ActivatableObject>(childList);
+		currentNum = 0;
 		// Zero means play every child; larger values are capped at the child count, e.g. 7 with 4
 		// children plays 4.
 		if(numRandomChildren == 0)

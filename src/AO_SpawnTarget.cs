@@ -68,12 +68,14 @@ public class AO_SpawnTarget : ActivatableObject
 
 	void AnimSequenceDone()
 	{
-		Destroy (target);
+		if(target)
+			Destroy (target.gameObject);
 		Deactivate();
 	}
 
 	void TargetShot()
 	{
+		CancelInvoke("AnimSequenceDone");
 		if(animation.isPlaying)
 		{
 			animation.Stop ();
