@@ -313,6 +313,8 @@ public class AudioEvent : MonoBehaviour
   	// this is useful for voice overs or interactive music (leitmotif, suspense) etc
 	IEnumerator PlaySequential()
 	{
+		// Every play starts the array from its first clip, so each wait matches the clip it follows.
+		playNextIndex = 0;
 		//loopEvent repeats the whole array within this same coroutine
 		do
 		{
@@ -582,6 +584,16 @@ public class AudioEvent : MonoBehaviour
 			{
 				//it is not empty, so re-roll a number so there is no occurence of repeats
 				prevRandomInt = -1;
+			}
+		}
+		else
+		{
+			PlayClip(directSoundClips[0], "Direct", false, playPosition);
+			
+			//AudioReverbZone
+			if(reverbSoundClips.Length >= 1)
+			{
+				PlayClip(reverbSoundClips[0], "Reverb", false, playPosition);
 			}
 		}
 	}

@@ -21,9 +21,10 @@ public class AudioPlayAudioPrefab : MonoBehaviour
 	
 	void OnDisable()
 	{
-		// Destroys only the AudioEvent component; its game object and child sources are left in
-		// place.
-		Destroy(A_Sound);
+		// Destroys the spawned game object with its child sources, so each enable spawns the only
+		// copy.
+		if(A_Sound)
+			Destroy(A_Sound.gameObject);
 	}
 	
 	// Update is called once per frame

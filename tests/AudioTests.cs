@@ -60,8 +60,44 @@ public class AudioTests : EngineTest
 		audioEvent.playSequential = true;
 		audioEvent.Play();
 		Assert.Equal("clip0", Sources(audioEvent).Single().clip.name);
+		// Stopped and played again mid-sequence, it starts over.
+		Host.Frame(0.02f);
+		audioEvent.Stop();
+		audioEvent.Play();
+		Assert.Equal("clip0", Sources(audioEvent).Last().clip.name);
 		Host.Run(0.6f);
 		Assert.Equal("clip1", Sources(audioEvent).Last().clip.name);
+	}
+
+	[Fact]
+	public void ASingleClipPlaysAtAPoint()
+	{
+		AudioEvent audioEvent = MakeEvent(1);
+		audioEvent.PlayClipAtPosition(new Vector3(5, 0, 0));
+		Assert.True(audioEvent.IsPlaying());
+		Assert.Equal(new Vector3(5, 0, 0), ((AudioSourceEx)Object.FindObjectOfType(typeof(AudioSourceEx))).transform.position);
+	}
+
+	[Fact]
+	public void APrefabPlayerKeepsOneCopyOverItsEnables()
+	{
+		AudioPlayAudioPrefab player = null;
+		Host.Build(() => {
+			new GameObject("Listener").AddComponent<AudioListener>();
+			AudioEvent prefab = Host.Prefab("Hum").AddComponent<AudioEvent>();
+			prefab.directSoundClips = Clips("hum", 1, 1);
+			prefab.loop = prefab.playOnAwake = true;
+			player = new GameObject("Player").AddComponent<AudioPlayAudioPrefab>();
+			player.A_AudioPrefab = prefab;
+		});
+		for (int i = 0; i < 3; i++)
+		{
+			Host.Run(0.1f);
+			player.enabled = false;
+			player.enabled = true;
+		}
+		Host.Run(0.1f);
+		Assert.Single(Object.FindObjectsOfType(typeof(AudioSource)), s => ((AudioSource)s).isPlaying);
 	}
 
 	[Fact]
