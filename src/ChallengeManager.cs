@@ -411,7 +411,9 @@ public class ChallengeManager : MonoBehaviour {
 		// too lazy to add a sound for failed attempts, so lets skip playing audio if we dont have it			
 		if(level >= 0) {		
 			yield return new WaitForSeconds(0.3f);
-			audioLevelUp.Play();
+			if(audioLevelUp) {
+				audioLevelUp.Play();
+			}
 		
 			yield return new WaitForSeconds(1f);
 			
@@ -722,11 +724,11 @@ public class ChallengeManager : MonoBehaviour {
 			if(userRank == UserManager.UserRankType.Registered){
 				adList = uiTexRegAdvert;
 			}
-			if(adList != null) {
+			if(adList != null && adList.Length > 0) {
 				// The starting ad is random. After that, each visit shows the next ad, wrapping
 				// back to 0.
 				if(curTexAdIndex == -1 && adList.Length > 0) {
-					curTexAdIndex = UnityEngine.Random.Range(0, adList.Length-1);
+					curTexAdIndex = UnityEngine.Random.Range(0, adList.Length);
 				}
 				uiTexCurAdvert = adList[curTexAdIndex++];
 				if(curTexAdIndex != -1 && curTexAdIndex >= adList.Length) {
@@ -1843,7 +1845,7 @@ public class ChallengeManager : MonoBehaviour {
 						}
 						// The arrow buttons already keep the index in range. Clamp also covers a
 						// list that shrank.
-						idxScreenRes = Mathf.Clamp(idxScreenRes, 0, supportedResolutions.Length);
+						idxScreenRes = Mathf.Clamp(idxScreenRes, 0, supportedResolutions.Length - 1);
 						selectedResolution = supportedResolutions[idxScreenRes];
 						resStr = selectedResolution.width + " x " + selectedResolution.height;
 						if(selectedResolution.refreshRate != 0) {

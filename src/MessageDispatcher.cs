@@ -100,7 +100,8 @@ public class MessageDispatcher
 
 		var observersToRemove = new ArrayList();
 
-		foreach (GameObject observer in notifyList)
+		// A copy, so an observer's handler may add or remove observers while the message goes round.
+		foreach (GameObject observer in notifyList.ToArray())
 		{
 			if (!observer)
 			{

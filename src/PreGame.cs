@@ -56,6 +56,11 @@ public class PreGame : MonoBehaviour
         alphaColor = new Color(0, 0, 0, 0);
     }
 
+	void OnDestroy()
+	{
+		AdditiveSceneStreaming.StreamEventsSingleton.Instance.StreamFinished -= new AdditiveSceneStreaming.StreamEvents.StreamFinishedEventHandler(StreamFinished);
+	}
+
     void StreamFinished(object source, AdditiveSceneStreaming.StreamFinishedEventArgs e)
     {
 		// Our level has finished loading, this is the main one:
@@ -153,7 +158,8 @@ public class PreGame : MonoBehaviour
 		{
 			Rect posPlay = new Rect(Screen.width / 2 - button_size / 2, Screen.height / 2 - button_size / 2, button_size, button_size);
 
-			if (GUI.Button(posPlay, "", GUIStyle.none))
+			// Once the fade has begun, further clicks are ignored.
+			if (GUI.Button(posPlay, "", GUIStyle.none) && fadeDown == 0)
 			{
 				fadeDown += 0.01f;
 				string request = string.Format("GameStat,GameEnter,{0}", Time.realtimeSinceStartup);

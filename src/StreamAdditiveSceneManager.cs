@@ -57,6 +57,9 @@ public class StreamAdditiveSceneManager : MonoBehaviour
 				string baseurl = Application.absoluteURL;
 				string request = "bullseye.unity3d";
 				int pos = baseurl.IndexOf(request);
+				// Hosted under another file name, the base directory ends at the last slash.
+				if (pos < 0)
+					pos = baseurl.LastIndexOf('/') + 1;
 				baseurl = baseurl.Substring(0, pos);
 				GUIConsole.instance.addEntry("baseurl: " + baseurl);
 				// no need for slash (/) before scene.url as it is included

@@ -356,7 +356,10 @@ public class UserManager : MonoBehaviour
 
 		for (int i = 0; i < codedBytes.Length; i++)
 		{
-			output += (char) (int.Parse(codedBytes[i]) ^ sSecretKey[i % sSecretKey.Length]);
+			// A body that isn't the coded list, such as an error page, decodes to nothing.
+			int code;
+			if (!int.TryParse(codedBytes[i], out code)) return "";
+			output += (char) (code ^ sSecretKey[i % sSecretKey.Length]);
 		}
 
 		return output;

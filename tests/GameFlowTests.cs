@@ -42,6 +42,26 @@ public class GameFlowTests : EngineTest
 	}
 
 	[Fact]
+	public void TheFirstAdvertIsAnyOfTheListAndAnEmptyListIsSkipped()
+	{
+		StartBackend(0);
+		ChallengeManager manager = LoadMainGame();
+		System.Collections.Generic.HashSet<string> firsts = new System.Collections.Generic.HashSet<string>();
+		for (int i = 0; i < 40; i++)
+		{
+			Set(manager, "curTexAdIndex", -1);
+			Set(manager, "nextState", ChallengeManager.State.Advertisement);
+			Host.Frame(0.02f);
+			firsts.Add(((Texture2D)Get(manager, "uiTexCurAdvert")).name);
+		}
+		Assert.Equal(2, firsts.Count);
+		manager.uiTexAnonAdvert = new Texture2D[0];
+		Set(manager, "nextState", ChallengeManager.State.Advertisement);
+		Host.Frame(0.02f);
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
 	public void TabOpensTheSettingsOverAPausedGameAndBackCloses()
 	{
 		StartBackend(0);
@@ -124,6 +144,8 @@ public class GameFlowTests : EngineTest
 	{
 		StartBackend(0);
 		ChallengeManager manager = StartChallenge("Challenge_Intro");
+		// Without a level-up sting the rest of the results still play.
+		Set(manager, "audioLevelUp", null);
 		// 200 points: four stars (250 XP, no progress toward the fifth) plus 2% of the score.
 		PointsManager.instance.AddPoints(Find<Target>(), Vector3.zero, 200, true);
 		Assert.True(RunUntil(() => manager.CurrentState == ChallengeManager.State.PostChallenge, 60));

@@ -5,10 +5,13 @@ using Xunit;
 public class Receiver : MonoBehaviour
 {
 	public int received;
+	public bool leaveOnPing;
 
 	void OnPing(Message message)
 	{
 		received++;
+		if (leaveOnPing)
+			MessageDispatcher.Instance.RemoveObserver(gameObject, "OnPing");
 	}
 }
 
@@ -18,19 +21,23 @@ public class HelperTests : EngineTest
 	[Fact]
 	public void PostedMessagesReachObserversButNotRemovedOrDestroyedOnes()
 	{
-		Receiver kept = null, removed = null, destroyed = null;
+		Receiver leaving = null, kept = null, removed = null, destroyed = null;
 		Host.Build(() => {
+			leaving = new GameObject("Leaving").AddComponent<Receiver>();
+			leaving.leaveOnPing = true;
 			kept = new GameObject("Kept").AddComponent<Receiver>();
 			removed = new GameObject("Removed").AddComponent<Receiver>();
 			destroyed = new GameObject("Destroyed").AddComponent<Receiver>();
 		});
-		foreach (Receiver r in new[] { kept, removed, destroyed })
+		// The first observer leaves while the message goes round; the others still get it.
+		foreach (Receiver r in new[] { leaving, kept, removed, destroyed })
 			MessageDispatcher.Instance.AddObserver(r.gameObject, "OnPing");
 		MessageDispatcher.Instance.RemoveObserver(removed.gameObject, "OnPing");
 		Object.Destroy(destroyed.gameObject);
 		Host.Frame(0.02f);
 
 		MessageDispatcher.Instance.PostMessage(kept.gameObject, "OnPing");
+		Assert.Equal(1, leaving.received);
 		Assert.Equal(1, kept.received);
 		Assert.Equal(0, removed.received);
 		Assert.Equal(0, destroyed.received);

@@ -236,6 +236,8 @@ namespace UnityEngine
 				foreach (Component c in go.components)
 				{
 					Disable(c);
+					if (c.awoken)
+						Call(c, "OnDestroy");
 					c.destroyed = true;
 				}
 				go.destroyed = true;
@@ -248,6 +250,8 @@ namespace UnityEngine
 			if (comp != null && !(comp is Transform))
 			{
 				Disable(comp);
+				if (comp.awoken)
+					Call(comp, "OnDestroy");
 				comp.destroyed = true;
 				comp.owner.components.Remove(comp);
 			}
