@@ -7,12 +7,23 @@ public class HelmetControl : MonoBehaviour
 {
     private bool started;
 
-    // SMGControl already looks the helmet up.
+    private static HelmetControl s_Instance;
+
     public static HelmetControl instance
     {
         get
         {
-            return SMGControl.instance;
+            if (s_Instance == null)
+            {
+                s_Instance = FindObjectOfType(typeof(HelmetControl)) as HelmetControl;
+
+                if (s_Instance == null)
+                {
+                    Debug.Log("Could not locate an HelmetControl object. You have to have exactly one HelmetControl in the scene.");
+                }
+            }
+
+            return s_Instance;
         }
     }
 

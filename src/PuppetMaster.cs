@@ -157,11 +157,11 @@ public class PuppetMaster : MonoBehaviour  {
 
 
 
-           // Only this substep's displacement is added, because the animation rewrites the base
-           // pose each frame.
-           wrist.transform.localPosition+= pNow-pLast;
-            
         }
+        
+        // The animation rewrites the base pose each frame, so the whole linear offset is added
+        // once per frame, as the angular one is below.
+        wrist.transform.localPosition += pNow;
         
         // Conjugating by ±90 degrees about up maps the sway axes into the wrist bone's local
         // frame.

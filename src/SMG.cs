@@ -171,9 +171,8 @@ public class SMG : MonoBehaviour {
 	 */
 	Target FindTargetScriptInTransformHierarchy(Transform transform) {
 		Target target = null;
-		// The loop stops when a transform has no parent, so a Target on the root object itself is
-		// never checked.
-		for ( ; transform.parent != null && target == null; transform = transform.parent) {
+		// The root object is checked too, so a Target on it is found.
+		for ( ; transform != null && target == null; transform = transform.parent) {
 			target = transform.GetComponent<Target>();
 		}
 		

@@ -4,9 +4,9 @@ public class SMGControl : MonoBehaviour
 {
     AnimationState anim;
 
-    private static HelmetControl s_Instance;
+    private static SMGControl s_Instance;
 
-    public static HelmetControl instance
+    public static SMGControl instance
     {
         get
         {
@@ -14,11 +14,11 @@ public class SMGControl : MonoBehaviour
             // This is only called when the class has been accessed directly, e.g. not through inheritance. 
             if (s_Instance == null)
             {
-                s_Instance = FindObjectOfType(typeof(HelmetControl)) as HelmetControl;
+                s_Instance = FindObjectOfType(typeof(SMGControl)) as SMGControl;
 
                 if (s_Instance == null)
                 {
-                    Debug.Log("Could not locate an HelmetControl object. You have to have exactly one ChallengeManager in the scene.");
+                    Debug.Log("Could not locate an SMGControl object. You have to have exactly one SMGControl in the scene.");
                 }
             }
 
@@ -38,6 +38,8 @@ public class SMGControl : MonoBehaviour
 
     public void TriggerReload()
     {
+        // The reload skill may have risen since Start.
+        anim.normalizedSpeed = 0.33783785f * SkillManager.instance.GetReloadSpeed();
         anim.normalizedTime = 0;
     } 
 }

@@ -112,8 +112,11 @@ public class GameFlowTests : EngineTest
 		StartChallenge("Challenge_Intro");
 		Assert.True(RunUntil(() => Find<Target>() != null && HelmetControl.instance.Ready(), 10));
 		SMG smg = Find<SMG>();
+		// A target that is a root object is hit as well.
+		Target target = Find<Target>();
+		target.transform.parent = null;
 		Host.SetKey("mouse0", true);
-		Assert.True(RunUntil(() => PointsManager.instance.TotalPoints > 0, 2));
+		Assert.True(RunUntil(() => target.IsDead && PointsManager.instance.TotalPoints > 0, 2));
 		Host.SetKey("mouse0", false);
 		Host.Frame(0.02f);
 
@@ -193,6 +196,10 @@ public class GameFlowTests : EngineTest
 		Press("mouse0");
 		Assert.True(((Vector3)Get(puppet, "pNow")).magnitude > 0.001f);
 		Assert.True(((Vector3)Get(puppet, "rNow")).magnitude > 0.1f);
+		// The animation would write the wrist's pose each frame; the spring's whole offset goes on top of it.
+		Vector3 pose = puppet.wrist.localPosition;
+		Host.Frame(0.02f);
+		Assert.True((puppet.wrist.localPosition - pose - (Vector3)Get(puppet, "pNow")).magnitude < 1e-5f);
 		// The look animation would turn the probe with the view; no pose is computed here, so the test turns it.
 		puppet.probe.rotation = Quaternion.AngleAxis(10, Vector3.up);
 		Host.Frame(0.02f);

@@ -212,7 +212,7 @@ public class HelperTests : EngineTest
 		});
 		Host.Frame(0.02f);
 		Assert.False(onAwake);
-		Assert.False(SMGControl.instance.Ready());
+		Assert.False(HelmetControl.instance.Ready());
 
 		foreach (string key in new[] { "q", "x", "q", "w", "e" })
 			Press(key);
@@ -221,6 +221,6 @@ public class HelperTests : EngineTest
 		Host.Run(0.4f);
 		Assert.False(delayed);
 		Assert.InRange(GameObject.Find("Breath").GetComponent<Animation>()["breath"].normalizedTime, 0.0001f, 0.3f);
-		Assert.True(SMGControl.instance.Ready());
+		Assert.True(HelmetControl.instance.Ready());
 	}
 }
