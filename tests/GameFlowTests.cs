@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -46,7 +47,7 @@ public class GameFlowTests : EngineTest
 	{
 		StartBackend(0);
 		ChallengeManager manager = LoadMainGame();
-		System.Collections.Generic.HashSet<string> firsts = new System.Collections.Generic.HashSet<string>();
+		HashSet<string> firsts = new HashSet<string>();
 		for (int i = 0; i < 40; i++)
 		{
 			Set(manager, "curTexAdIndex", -1);
